@@ -3,6 +3,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using MvcCms.Service.Models;
 using MvcCms.Data.DynamicLINQ;
+using LinqKit;
 
 namespace MvcCms.Service.Code.DataTables
 {
