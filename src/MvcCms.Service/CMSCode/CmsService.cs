@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MvcCms.Data;
 using MvcCms.Data.Entities;
 using MvcCms.Service.Cache;
@@ -1098,6 +1098,7 @@ namespace MvcCms.Service.CMSCode
             try
             {
                 _repository.SetPublishedPage(contentPageId);
+                _cacheService.ClearCategories();
             }
             catch (Exception ex)
             {

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Web.Mvc;
+using MvcCms.Data.Entities;
+
+namespace MvcCms.Service.CMSCode
+{
+    public interface ICmsService
+    {
+        ModelStateDictionary GetModelStateDictionary();
+        Module GetModule(int widgetId);
+        WeightedContentModule GetNextWeightedModuleForTargetDiv(string targetDiv, bool isAuthenticated, string[] roles, int lastWeightedModuleId);
+        WeightedContentWidget GetNextWeightedWidgetForZone(String zoneName, bool isAuthenticated, string[] roles);
+        WeightedContentWidget GetNextWeightedWidgetForTargetDiv(String targetDiv, bool isAuthenticated, string[] roles);
+        Widget GetWidget(int widgetId);
+        WeightedContent GetWeightedContent(int weightedContentId);
+        bool CreateModule(Module widgetToCreate);
+        bool CreateWidget(Widget widgetToCreate);
+        bool CreateWeightedContent(WeightedContent weightedContentToCreate);
+        IEnumerable<Module> ListModules();
+        IEnumerable<Widget> ListWidgets();
+        IEnumerable<WeightedContent> ListWeightedContents();
+        IEnumerable<WeightedContentModule> ListWeightedContentModules();
+        IEnumerable<DTOModule> ListModulesForPage(int pageId);
+        IEnumerable<Widget> ListWidgetsForPage(int pageId);
+        IEnumerable<Widget> ListWidgetsForZones();
+        bool DeleteModule(int widgetId);
+        bool DeleteWidget(int widgetId);
+        bool DeleteWeightedContent(int weightedContenttId);
+        bool EditModule(Module widgetToEdit);
+        bool EditWidget(Widget widgetToEdit);
+        bool EditWeightedContent(WeightedContent weightedContentToEdit);
+        IEnumerable<ContentCategory> BuildCategoryListForBackOffice(IEnumerable<ContentCategory> categories);
+        ContentCategory GetContentCategory(int id);
+        ContentCategory GetContentCategory(int id, string direction, bool issubcat);
+        int CreateContentCategory(ContentCategory categoryToCreate);
+        bool CreateContentCategory(ContentCategory categoryToCreate, Portal newPortal);
+        IEnumerable<ContentCategory> ListCategories();
+        IEnumerable<ContentCategory> ListAllCategories();
+        IEnumerable<ContentCategory> ListAllCategoriesWithPages();
+        IEnumerable<ContentCategory> ListCategoriesForBackOffice();
+        IList<ContentCategory> ListCategoriesHierarchy();
+        IEnumerable<DTOSubCategory> ListSubCategories(int catId);
+        IEnumerable<ContentCategory> ListTopNav();
+        bool EditContentCategoryNoValidation(ContentCategory categoryToEdit);
+        bool EditContentCategory(ContentCategory categoryToEdit);
+        bool DeleteContentCategory(ContentCategory categoryToDelete);
+        ContentPage GetContentPage(int id);
+        DTOPage GetAltLanguagePage(int languageId, int parentPageId);
+        ContentPage GetAltLanguagePageForCMS(string languagePathId, int parentPageId);
+        ContentPage GetContentPage(int id, string direction);
+        DTOPage GetDTOContentPage(int id);
+        ContentPage GetPublishedCategoryContentPage(int catId);
+        DTOPage GetCurrentPageForCategory(int catId);
+        ContentPage GetContentSubPageByPath(string path, int catid);
+        ContentPage GetPublishedSubCategoryContentPage(string path);
+        IEnumerable<DTOContentPageForEditor> ListPages();
+        IEnumerable<DTOPage> ListPagesForCategory(int catId);
+        IEnumerable<DTOPage> ListUnpublishedPagesForCategory(int catId);
+        IEnumerable<DTOContentPageForEditor> ListPages(Guid contributorId);
+        IEnumerable<ContentComment> ListContentComments(Guid userId);
+        IEnumerable<DTOComment> ListContentComments(int pageId);
+        ContentComment GetContentComment(int commentId);
+        IEnumerable<ContentPage> ListCategoryPagesByCategory(int catId);
+        IEnumerable<ContentPage> ListSubPages(int catId);
+        IEnumerable<ContentPage> ListAltLanguagePages(int parentPageId);
+        bool EditContentPage(ContentPage pageToEdit, string newTitle);
+        bool EditContentPage(ContentPage pageToEdit);
+        bool EditContentComment(ContentComment contentcommentToEdit);
+        bool DeleteContentPage(ContentPage pageToDelete);
+        bool DeleteContentComment(ContentComment commentToDelete);
+        bool SetPublishedPage(int contentPageId);
+        int CreateContentPage(ContentPage contentpageToCreate);
+        bool CreateContentComment(ContentComment contentcommentToCreate);
+        IEnumerable<Redirect> ListRedirects();
+        Redirect GetRedirect(string oldURL);
+        bool EditRedirect(Redirect redirectToEdit);
+        bool CreateRedirect(Redirect redirectToCreate);
+    }
+}
