@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using System.Web;
 using log4net.Appender;
 using log4net.Config;
 using MvcCms.Data.Entities;
+using MvcCms.Example;
 using Xunit;
 
 namespace MvcCms.Service.Tests
@@ -48,6 +50,13 @@ namespace MvcCms.Service.Tests
             Assert.Equal(new[] { "alpha", "alpha/child", "beta" }, Cms.BuildCategoryListForBackOffice(Cms.ListCategoriesForBackOffice()).Select(cat => cat.Path));
             Assert.True(Cms.DeleteContentPage(Cms.GetPublishedCategoryContentPage(beta.CategoryID)));
             Assert.DoesNotContain(beta, Cms.ListAllCategoriesWithPages());
+        }
+
+        [Fact]
+        public void ARequestOnAHostWithNoPortalIsNotFound()
+        {
+            Store.Portals[0].URLAuthority = "www.example.com";
+            Assert.Equal(404, Assert.Throws<HttpException>(() => Site.Start(Store)).GetHttpCode());
         }
 
         [Fact]
@@ -112,6 +121,7 @@ namespace MvcCms.Service.Tests
             var page = SubPage(Category("News"), "Hello World");
             Assert.True(Cms.EditContentPage(page, "Hello, World!"));
             Assert.Empty(Cms.ListRedirects());
+            Assert.Equal("Hello, World!", Cms.GetContentPage(page.ContentPageID).Title);
             Assert.True(Cms.EditContentPage(page, "Hello Again"));
             Assert.Equal("http://localhost/news/hello-again", Cms.GetRedirect("http://localhost/news/hello-world").NewPage);
             Assert.Equal("Hello Again", Cms.GetContentSubPageByPath("hello-again", page.ContentCategory.CategoryID).Title);

@@ -26,13 +26,13 @@ namespace MvcCms.Service.Tests
         {
             var page = SubPage(Category("News"), "Hello");
             var member = Guid.NewGuid();
-            var comment = new ContentComment { Body = "see http://localhost/a", ContentPage = page, UserID = member, UserName = "ann", Email = " Ann@Example.com", AddedDate = DateTime.Now.AddHours(-2) };
+            var comment = new ContentComment { Body = "see http://localhost/a", ContentPage = page, UserID = member, UserName = "ann&bob", Email = " Ann@Example.com", AddedDate = DateTime.Now.AddHours(-2) };
             Cms.CreateContentComment(comment);
             Cms.CreateContentComment(new ContentComment { Body = "Thanks", ContentPage = page, ParentCommentID = comment.CommentID, AddedByAnonName = "Bob", AddedDate = DateTime.Now });
             var thread = Cms.ListContentComments(page.ContentPageID).Single();
             Assert.Equal("see <a href=\"http://localhost/a\">http://localhost/a</a>", thread.Body);
             Assert.Equal("2 hours ago", thread.ElapsedTime);
-            Assert.Equal("<a href=\"/profile/ann\">ann</a>", thread.UserName);
+            Assert.Equal("<a href=\"/profile/ann&amp;bob\">ann&amp;bob</a>", thread.UserName);
             Assert.Equal("https://www.gravatar.com/avatar/257c57037d384ae37ea27a07e8a01665", thread.AddedByAnonEmail);
             var reply = thread.Replies.Single();
             Assert.Equal("Thanks", reply.Body);

@@ -995,10 +995,10 @@ namespace MvcCms.Service.CMSCode
                 };
 
                 CreateRedirect(r);
-
-                //now we set the title to the new title and edit the page record, since we have already created the missing url.
-                pageToEdit.Title = newTitle;
             }
+
+            //now we set the title to the new title and edit the page record, since we have already created any missing url.
+            pageToEdit.Title = newTitle;
 
             return EditContentPage(pageToEdit);
 

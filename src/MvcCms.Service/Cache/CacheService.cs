@@ -35,11 +35,11 @@ namespace MvcCms.Service.Cache
             }
         }
 
-        //the portal whose URL authority is the request's
+        //the portal whose URL authority is the request's; a host with no portal is not found
         public Portal GetCurrentPortal()
         {
             var authority = HttpContext.Current.Request.Url.Authority;
-            return Cached("portal" + authority, () => _portalRepository.GetPortal(authority));
+            return Cached("portal" + authority, () => _portalRepository.GetPortal(authority) ?? throw new HttpException(404, "No portal for " + authority));
         }
 
         public ContentPage GetPublishedCategoryContentPage(int catId)

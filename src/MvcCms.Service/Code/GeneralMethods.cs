@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Web;
 using MvcCms.Data.Entities;
 
 namespace MvcCms.Service.Code
@@ -61,7 +62,8 @@ namespace MvcCms.Service.Code
         //a link to the member's profile; nothing for an anonymous comment
         public static string ToProfileLink(this string userName)
         {
-            return string.IsNullOrEmpty(userName) ? "" : "<a href=\"/profile/" + userName + "\">" + userName + "</a>";
+            var name = HttpUtility.HtmlEncode(userName);
+            return string.IsNullOrEmpty(userName) ? "" : "<a href=\"/profile/" + name + "\">" + name + "</a>";
         }
 
         public static string ToComment(this string encodedBody)
