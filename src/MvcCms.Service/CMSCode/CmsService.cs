@@ -46,22 +46,22 @@ namespace MvcCms.Service.CMSCode
 
         #region Validation
 
-        private bool ValidateModule(Module widgetToValidate)
+        private bool ValidateModule(Module moduleToValidate)
         {
 
-            if (widgetToValidate.Title.Trim().Length == 0)
+            if (moduleToValidate.Title.Trim().Length == 0)
                 _validationDictionary.AddError("Title", "Title is required.");
 
-            if (widgetToValidate.AddedDate.ToString().Trim().Length == 0)
+            if (moduleToValidate.AddedDate.ToString().Trim().Length == 0)
                 _validationDictionary.AddError("AddedDate", "AddedDate is required.");
 
-            if (widgetToValidate.Active.ToString().Trim().Length == 0)
+            if (moduleToValidate.Active.ToString().Trim().Length == 0)
                 _validationDictionary.AddError("Active", "Active is required.");
 
-            if (widgetToValidate.Importance.ToString().Trim().Length == 0)
+            if (moduleToValidate.Importance.ToString().Trim().Length == 0)
                 _validationDictionary.AddError("Importance", "Importance is required.");
 
-            if (widgetToValidate.Portal == null)
+            if (moduleToValidate.Portal == null)
                 _validationDictionary.AddError("", "Portal is required.");
 
             return _validationDictionary.IsValid;
@@ -136,9 +136,9 @@ namespace MvcCms.Service.CMSCode
         #region Widgets Section
         //
         // Widget
-        public Module GetModule(int widgetId)
+        public Module GetModule(int moduleId)
         {
-            return _repository.GetModule(widgetId);
+            return _repository.GetModule(moduleId);
         }
 
         public WeightedContentModule GetNextWeightedModuleForTargetDiv(string targetDiv, bool isAuthenticated, string[] roles, int lastWeightedModuleId)
@@ -267,20 +267,20 @@ namespace MvcCms.Service.CMSCode
         }
 
         // Create Widget
-        public bool CreateModule(Module widgetToCreate)
+        public bool CreateModule(Module moduleToCreate)
         {
 
 
             var portalRepo = ServiceLocator.Current.GetInstance<IPortalRepository>();
 
-            widgetToCreate.Portal = portalRepo.GetPortal(_currentPortal.PortalID);
-            if (!ValidateModule(widgetToCreate))
+            moduleToCreate.Portal = portalRepo.GetPortal(_currentPortal.PortalID);
+            if (!ValidateModule(moduleToCreate))
                 return false;
 
             try
             {
 
-                _repository.CreateModule(widgetToCreate);
+                _repository.CreateModule(moduleToCreate);
 
             }
             catch (Exception ex)
@@ -376,13 +376,13 @@ namespace MvcCms.Service.CMSCode
         }
 
         // Delete Widget
-        public bool DeleteModule(int widgetId)
+        public bool DeleteModule(int moduleId)
         {
 
             try
             {
 
-                _repository.DeleteModule(widgetId);
+                _repository.DeleteModule(moduleId);
 
             }
             catch (Exception ex)
@@ -411,13 +411,13 @@ namespace MvcCms.Service.CMSCode
             return true;
         }
 
-        public bool DeleteWeightedContent(int weightedContenttId)
+        public bool DeleteWeightedContent(int weightedContentId)
         {
 
             try
             {
 
-                _repository.DeleteWeightedContent(weightedContenttId);
+                _repository.DeleteWeightedContent(weightedContentId);
 
             }
             catch (Exception ex)
@@ -431,21 +431,21 @@ namespace MvcCms.Service.CMSCode
 
 
         // Edit Widget
-        public bool EditModule(Module widgetToEdit)
+        public bool EditModule(Module moduleToEdit)
         {
 
 
             var portalRepo = ServiceLocator.Current.GetInstance<IPortalRepository>();
 
-            widgetToEdit.Portal = portalRepo.GetPortal(_currentPortal.PortalID);
+            moduleToEdit.Portal = portalRepo.GetPortal(_currentPortal.PortalID);
 
-            if (!ValidateModule(widgetToEdit))
+            if (!ValidateModule(moduleToEdit))
                 return false;
 
             try
             {
 
-                _repository.EditModule(widgetToEdit);
+                _repository.EditModule(moduleToEdit);
 
             }
             catch (Exception ex)

@@ -8,13 +8,13 @@ namespace MvcCms.Service.CMSCode
     public interface ICmsService
     {
         ModelStateDictionary GetModelStateDictionary();
-        Module GetModule(int widgetId);
+        Module GetModule(int moduleId);
         WeightedContentModule GetNextWeightedModuleForTargetDiv(string targetDiv, bool isAuthenticated, string[] roles, int lastWeightedModuleId);
         WeightedContentWidget GetNextWeightedWidgetForZone(String zoneName, bool isAuthenticated, string[] roles);
         WeightedContentWidget GetNextWeightedWidgetForTargetDiv(String targetDiv, bool isAuthenticated, string[] roles);
         Widget GetWidget(int widgetId);
         WeightedContent GetWeightedContent(int weightedContentId);
-        bool CreateModule(Module widgetToCreate);
+        bool CreateModule(Module moduleToCreate);
         bool CreateWidget(Widget widgetToCreate);
         bool CreateWeightedContent(WeightedContent weightedContentToCreate);
         IEnumerable<Module> ListModules();
@@ -24,10 +24,10 @@ namespace MvcCms.Service.CMSCode
         IEnumerable<DTOModule> ListModulesForPage(int pageId);
         IEnumerable<Widget> ListWidgetsForPage(int pageId);
         IEnumerable<Widget> ListWidgetsForZones();
-        bool DeleteModule(int widgetId);
+        bool DeleteModule(int moduleId);
         bool DeleteWidget(int widgetId);
-        bool DeleteWeightedContent(int weightedContenttId);
-        bool EditModule(Module widgetToEdit);
+        bool DeleteWeightedContent(int weightedContentId);
+        bool EditModule(Module moduleToEdit);
         bool EditWidget(Widget widgetToEdit);
         bool EditWeightedContent(WeightedContent weightedContentToEdit);
         IEnumerable<ContentCategory> BuildCategoryListForBackOffice(IEnumerable<ContentCategory> categories);
