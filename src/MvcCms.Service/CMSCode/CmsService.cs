@@ -72,7 +72,7 @@ namespace MvcCms.Service.CMSCode
 
             if (redirectToValidate.OldPage.Trim().Length == 0)
                 _validationDictionary.AddError("OldPage", "OldPage is required.");
-            if (redirectToValidate.NewPage.ToString().Trim().Length == 0)
+            if (redirectToValidate.NewPage.Trim().Length == 0)
                 _validationDictionary.AddError("NewPage", "NewPage is required.");
 
             return _validationDictionary.IsValid;
@@ -179,9 +179,7 @@ namespace MvcCms.Service.CMSCode
                 }
             }
             //since we go to a decent amount of work to get weighted modules, may as well work some more and randomize/weight this list now.
-            var randomizedModules = Code.WeightedContentManager.GetNextRandomModuleWithWeightedRatio(filteredModules);
-
-            return randomizedModules;
+            return Code.WeightedContentManager.GetNextRandomModuleWithWeightedRatio(filteredModules);
         }
 
         public WeightedContentWidget GetNextWeightedWidgetForZone(String zoneName, bool isAuthenticated, string[] roles)
@@ -215,9 +213,7 @@ namespace MvcCms.Service.CMSCode
                 }
             }
             //since we go to a decent amount of work to get weighted widgets, may as well work some more and randomize/weight this list now.
-            var randomizedwidgets = Code.WeightedContentManager.GetNextRandomWidgetWithWeightedRatio(filteredwidgets);
-
-            return randomizedwidgets;
+            return Code.WeightedContentManager.GetNextRandomWidgetWithWeightedRatio(filteredwidgets);
         }
 
         public WeightedContentWidget GetNextWeightedWidgetForTargetDiv(String targetDiv, bool isAuthenticated, string[] roles)
@@ -251,9 +247,7 @@ namespace MvcCms.Service.CMSCode
                 }
             }
             //since we go to a decent amount of work to get weighted widgets, may as well work some more and randomize/weight this list now.
-            var randomizedwidgets = Code.WeightedContentManager.GetNextRandomWidgetWithWeightedRatio(filteredwidgets);
-
-            return randomizedwidgets;
+            return Code.WeightedContentManager.GetNextRandomWidgetWithWeightedRatio(filteredwidgets);
         }
 
         public Widget GetWidget(int widgetId)
@@ -1225,9 +1219,7 @@ namespace MvcCms.Service.CMSCode
         public Redirect GetRedirect(string oldURL)
         {
 
-            var curPortal = _cacheService.GetCurrentPortal();
-
-            return _repository.GetRedirect(oldURL, curPortal);
+            return _repository.GetRedirect(oldURL, _cacheService.GetCurrentPortal());
         }
 
         public bool EditRedirect(Redirect redirectToEdit)
